@@ -2,6 +2,10 @@ using UnityEngine;
 
 namespace TabStyle
 {
+    // In the order of Themes.Layouts and Themes.Palettes.
+    internal enum LayoutKind { Split, Compare, Scoreboard, Dock, Classic, Original }
+    internal enum PaletteKind { Midnight, Ember, Neon, Crimson, Mono, Arctic }
+
     /// <summary>
     /// A named set of menu colours, parsed from hex strings.
     /// </summary>
