@@ -49,12 +49,14 @@ namespace TabStyle.Tests
         }
 
         // Ann (local) and Bob on team 0, Cleo on team 1, in a running game.
-        internal void Match()
+        internal Player[] Match()
         {
-            Join("Ann", 0, true).data.numbers["Damage"] = "55";
-            Join("Bob", 0).data.health = 30f;
-            Join("Cleo", 1).data.numbers["Bullets"] = "3";
+            var players = new[] { Join("Ann", 0, true), Join("Bob", 0), Join("Cleo", 1) };
+            players[0].data.numbers["Damage"] = "55";
+            players[1].data.health = 30f;
+            players[2].data.numbers["Bullets"] = "3";
             Start();
+            return players;
         }
 
         internal void Tab() => TabInfoManager.ToggleTabFrame();
