@@ -8,7 +8,7 @@ using UnityEngine.UI;
 namespace TMPro
 {
     [System.Flags]
-    public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, UpperCase = 16 }
+    public enum FontStyles { Normal = 0, Bold = 1 }
     public enum TextAlignmentOptions { MidlineLeft, Midline, MidlineRight, Center }
     public enum TextOverflowModes { Overflow, Ellipsis }
 
