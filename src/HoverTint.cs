@@ -15,6 +15,8 @@ namespace TabStyle
         internal void Init(Image target, Color normal, Color hover, Action onEnter, Action onExit)
         {
             this.target = target;
+            // Unity sends the pointer only to an image that catches it (a card chip has no button).
+            target.raycastTarget = true;
             this.normal = normal;
             this.hover = hover;
             this.onEnter = onEnter;

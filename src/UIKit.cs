@@ -177,7 +177,9 @@ namespace TabStyle
             out SmartScroll scroll, string name)
         {
             RectTransform area = Rect(parent, name);
-            RectTransform viewport = Rect(area, "Viewport");
+            // Clear, but it catches the mouse, so the wheel scrolls over the gaps and the unclickable
+            // parts of the content too, not only over its buttons.
+            RectTransform viewport = Box(area, new Color(0f, 0f, 0f, 0f), 0, "Viewport", true).rectTransform;
             Stretch(viewport, 0f, vertical ? BarWidth + 2 : 0f, 0f, horizontal ? BarWidth + 2 : 0f);
             viewport.gameObject.AddComponent<RectMask2D>();
 

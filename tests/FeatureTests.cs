@@ -23,6 +23,7 @@ namespace TabStyle.Tests
             Assert.True(TabStyle.ShowCardsSetting.Value);
             Assert.Equal("Glass Cannon", Game.Text("Card/Name"));
             Assert.Equal(Palette.Hex("#E05CC8"), Game.Find("Card/Rarity").GetComponent<Image>().color);
+            Assert.True(Game.Find("Card Border").GetComponent<Image>().raycastTarget);  // or the game never hovers it
 
             game.Hover("Card");
             Assert.NotNull(Game.Find("TabStyle Card Preview/Glass Cannon"));

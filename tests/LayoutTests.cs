@@ -89,6 +89,7 @@ namespace TabStyle.Tests
             Assert.Equal(new[] { "Ann", "YOU" }, Game.Texts("Me").Skip(1).Take(2));
             var tiles = Game.Texts("Tiles");
             Assert.Equal(new[] { "DMG", "55", "BULLETS", "-" }, tiles);
+            Assert.True(Game.Find("Dock/List/Viewport").GetComponent<Image>().raycastTarget);  // the wheel scrolls over the tiles
             Assert.Null(Game.Find("Category Basic Stats"));
 
             game.Click("All Stats");
