@@ -116,7 +116,6 @@ namespace TabStyle
         internal static void MakeButton(Image target, Action onClick, Color normal, Color hover, Action onEnter = null,
             Action onExit = null)
         {
-            target.raycastTarget = true;
             target.gameObject.AddComponent<Button>().onClick.AddListener(() =>
             {
                 TabStyleUI.PlayClick();
