@@ -1,5 +1,5 @@
+using System.Collections.Generic;
 using UnityEngine;
-using Color = UnityEngine.Color;
 
 namespace TabStyle
 {
@@ -31,20 +31,20 @@ namespace TabStyle
         internal static readonly Color HpLow = Palette.Hex("#E5484D");
 
         // Stat name as TabInfo lists it, and the short label shown for it.
-        internal static readonly System.Collections.Generic.KeyValuePair<string, string>[] QuickStats = new[]
+        internal static readonly KeyValuePair<string, string>[] QuickStats = new[]
         {
-            new System.Collections.Generic.KeyValuePair<string, string>("Damage", "DMG"),
-            new System.Collections.Generic.KeyValuePair<string, string>("Attack Speed", "ATK SPD"),
-            new System.Collections.Generic.KeyValuePair<string, string>("Block Cooldown", "BLOCK"),
-            new System.Collections.Generic.KeyValuePair<string, string>("Reload Time", "RELOAD"),
-            new System.Collections.Generic.KeyValuePair<string, string>("Ammo", "AMMO"),
-            new System.Collections.Generic.KeyValuePair<string, string>("Movespeed", "MOVE"),
+            new KeyValuePair<string, string>("Damage", "DMG"),
+            new KeyValuePair<string, string>("Attack Speed", "ATK SPD"),
+            new KeyValuePair<string, string>("Block Cooldown", "BLOCK"),
+            new KeyValuePair<string, string>("Reload Time", "RELOAD"),
+            new KeyValuePair<string, string>("Ammo", "AMMO"),
+            new KeyValuePair<string, string>("Movespeed", "MOVE"),
         };
 
-        internal static readonly System.Collections.Generic.KeyValuePair<string, string>[] DockExtraStats = new[]
+        internal static readonly KeyValuePair<string, string>[] DockExtraStats = new[]
         {
-            new System.Collections.Generic.KeyValuePair<string, string>("Bullets", "BULLETS"),
-            new System.Collections.Generic.KeyValuePair<string, string>("Bounces", "BOUNCES"),
+            new KeyValuePair<string, string>("Bullets", "BULLETS"),
+            new KeyValuePair<string, string>("Bounces", "BOUNCES"),
         };
 
         internal static Palette Get(PaletteKind kind)
