@@ -24,7 +24,7 @@ namespace TabStyle
         };
 
         internal const float LowHp = 0.25f;
-        internal const float CritHp = 0.50f;
+        internal const float MidHp = 0.50f;
 
         internal static readonly Color HpGood = Palette.Hex("#3FBF7F");
         internal static readonly Color HpMid = Palette.Hex("#E5A93A");
@@ -64,10 +64,10 @@ namespace TabStyle
             _ => k.ToString()
         };
 
-        // Green above CritHp, amber above LowHp, red at or below it.
+        // Green above MidHp, amber above LowHp, red at or below it.
         internal static Color HpColor(float hpPct)
         {
-            return (hpPct > CritHp) ? HpGood : (hpPct > LowHp ? HpMid : HpLow);
+            return (hpPct > MidHp) ? HpGood : (hpPct > LowHp ? HpMid : HpLow);
         }
     }
 }
