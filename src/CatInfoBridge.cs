@@ -80,7 +80,7 @@ namespace TabStyle
                 }
                 Assembly assembly = catInfo.Assembly;
                 var seen = new HashSet<object>();
-                bool nodelegate = false;
+                bool foundCondition = false;
                 foreach (StatCategory category in TabInfoManager.Categories.Values)
                 {
                     foreach (Stat stat in category.Stats.Values)
@@ -88,7 +88,7 @@ namespace TabStyle
                         if (!(delegateField.GetValue(stat) is Delegate cond)) continue;
                         object target = cond.Target;
                         if (target == null || target.GetType().Assembly != assembly) continue;
-                        nodelegate = true;
+                        foundCondition = true;
                         FieldInfo f = AccessTools.Field(target.GetType(), "ASS");
                         if (f == null || f.FieldType != typeof(bool) || f.IsStatic) continue;
                         flagField = f;
@@ -97,8 +97,8 @@ namespace TabStyle
                 }
                 // Only settle for good once there is something there to find, or CatInfo may simply
                 // not have loaded its stats yet.
-                if (nodelegate) searched = true;
-                if (nodelegate && flagHolders.Count == 0)
+                if (foundCondition) searched = true;
+                if (foundCondition && flagHolders.Count == 0)
                     TabStyle.Log.LogInfo("CatInfo found, but its 'Always Show Stats' switch couldn't be reached." +
                         " The ALL STATS toggle is hidden.");
             }
