@@ -40,19 +40,18 @@ namespace TabStyle
 
             foreach (var layout in Themes.Layouts)
             {
-                var l = layout;
-                bool active = l == LayoutKind.Original;
-                var pill = UIKit.Box(strip.transform, active ? Hover : new Color(0, 0, 0, 0), Mathf.RoundToInt(h * 0.2f), "Layout " + l, true);
+                bool active = layout == LayoutKind.Original;
+                var pill = UIKit.Box(strip.transform, active ? Hover : new Color(0, 0, 0, 0), Mathf.RoundToInt(h * 0.2f), "Layout " + layout, true);
                 UIKit.LE(pill, h * 1.25f, h * 1.25f, 0, h, h, 0);
                 var icon = UIKit.Rect(pill.transform, "Icon");
                 icon.anchorMax = icon.anchorMin = new Vector2(0.5f, 0.5f);
                 icon.sizeDelta = new Vector2(h * 0.75f, h * 0.53f);
-                TabStyleUI.LayoutIcon(icon, l, active ? ActiveIcon : Icon);
+                TabStyleUI.LayoutIcon(icon, layout, active ? ActiveIcon : Icon);
                 if (!active)
                     UIKit.MakeButton(pill, () =>
                     {
                         var ui = TabStyleUI.Instance;
-                        if (ui != null) ui.SwitchFromOriginal(l);
+                        if (ui != null) ui.SwitchFromOriginal(layout);
                     }, pill.color, Hover);
             }
 
