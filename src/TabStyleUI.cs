@@ -1102,7 +1102,7 @@ namespace TabStyle
             {
                 bool sel = TabStyle.LayoutSetting.Value == k;
                 Image b = UIKit.Box(seg, sel ? pal.Surf2 : Alpha(pal.Surf2, 0f), 7, "Layout " + k, true);
-                UIKit.LE(b, 40f, 40f, 0f, Hs, Hs, 0f);
+                UIKit.LE(b, 40f, 40f, 0f, ButtonHeight, ButtonHeight, 0f);
                 RectTransform icon = UIKit.Rect(b.transform, "Icon");
                 icon.anchorMin = icon.anchorMax = new Vector2(0.5f, 0.5f);
                 icon.sizeDelta = new Vector2(24f, 17f);
@@ -1113,7 +1113,7 @@ namespace TabStyle
             }
         }
 
-        private const float Hs = 34f;
+        private const float ButtonHeight = 34f;
 
         internal static void LayoutIcon(RectTransform icon, LayoutKind k, Color c)
         {
@@ -1160,7 +1160,7 @@ namespace TabStyle
                 PaletteKind k = p.Kind;
                 bool sel = TabStyle.PaletteSetting.Value == k;
                 Image b = UIKit.Box(seg, Alpha(pal.Surf2, 0f), 7, "Colors " + p.Name, true);
-                UIKit.LE(b, 32f, 32f, 0f, 34f, 34f, 0f);
+                UIKit.LE(b, 32f, 32f, 0f, ButtonHeight, ButtonHeight, 0f);
                 Image ring = UIKit.Box(b.transform, sel ? pal.Text : Alpha(pal.Text, 0f), 14, "Ring", false);
                 Center(ring.rectTransform, 28f);
                 Image gap = UIKit.Box(ring.transform, pal.Surf, 12, "Gap", false);
