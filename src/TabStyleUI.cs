@@ -1470,15 +1470,15 @@ namespace TabStyle
         /// <summary>Reads the card's rarity color, falling back to our palette when it is missing.</summary>
         private Color RarityColor(CardInfo card)
         {
-            int rarity = 0;
-            try { rarity = (int)card.rarity; } catch { }
+            CardInfo.Rarity rarity = CardInfo.Rarity.Common;
+            try { rarity = card.rarity; } catch { }
             // Fixed colors for the default tiers; any other rarity takes RarityLib's color
             // when it is loaded, else the accent.
             switch (rarity)
             {
-                case 0: return pal.Muted;
-                case 1: return Palette.Hex("#4C9AFF");
-                case 2: return Palette.Hex("#E05CC8");
+                case CardInfo.Rarity.Common: return pal.Muted;
+                case CardInfo.Rarity.Uncommon: return Palette.Hex("#4C9AFF");
+                case CardInfo.Rarity.Rare: return Palette.Hex("#E05CC8");
                 default:
                     try
                     {
