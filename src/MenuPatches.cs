@@ -1,6 +1,5 @@
 using HarmonyLib;
 using TabInfo.Utils;
-using UnityEngine;
 
 namespace TabStyle
 {

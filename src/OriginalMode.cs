@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using HarmonyLib;
-using UnityEngine;
 using TabInfo.Utils;
 
 namespace TabStyle

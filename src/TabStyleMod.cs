@@ -5,7 +5,6 @@ using BepInEx.Logging;
 using HarmonyLib;
 using UnboundLib;
 using UnboundLib.GameModes;
-using UnityEngine;
 
 namespace TabStyle
 {
