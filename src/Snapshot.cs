@@ -76,7 +76,7 @@ namespace TabStyle
             return null;
         }
 
-        public PlayerInfo FirstLocal => Players.FirstOrDefault((PlayerInfo p) => p.Local) ?? Players.FirstOrDefault();
+        public PlayerInfo FirstLocal => Players.FirstOrDefault(p => p.Local) ?? Players.FirstOrDefault();
 
         internal static Snapshot Take(bool youFirst)
         {
@@ -92,16 +92,16 @@ namespace TabStyle
             try { snap.RoundsToWin = TabInfoManager.RoundsToWin; } catch { }
             try { snap.PointsToWin = TabInfoManager.PointsToWin; } catch { }
 
-            var players = pm.players.Where((Player p) => p != null && p.data != null).ToList();
+            var players = pm.players.Where(p => p != null && p.data != null).ToList();
             var local = players.Where(IsLocal).ToList();
             // Prefer the local players that have input actions assigned, if any do.
-            var ready = local.Where((Player p) => p.data.playerActions != null).ToList();
+            var ready = local.Where(p => p.data.playerActions != null).ToList();
             if (ready.Count > 0) local = ready;
 
             // Which stats to show, how to read them and how each category groups them:
             // TabInfo's own code for every one of these.
             List<StatCategory> cats = TabInfoBridge.OrderedCategories();
-            Dictionary<StatCategory, List<Stat>> catStats = cats.ToDictionary((StatCategory c) => c,
+            Dictionary<StatCategory, List<Stat>> catStats = cats.ToDictionary(c => c,
                                                                               TabInfoBridge.OrderedStats);
             string basicName = TabInfoBridge.BasicCategoryName;
 
@@ -123,7 +123,7 @@ namespace TabStyle
                     catch { }
                 }
 
-                try { if (p.data.currentCards != null) info.Cards.AddRange(p.data.currentCards.Where((CardInfo c) => c != null)); }
+                try { if (p.data.currentCards != null) info.Cards.AddRange(p.data.currentCards.Where(c => c != null)); }
                 catch { }
 
                 foreach (StatCategory cat in cats)
@@ -144,24 +144,24 @@ namespace TabStyle
 
             // Labels for players on this machine: YOU when there is only one, otherwise P plus
             // their slot number.
-            var locals = snap.Players.Where((PlayerInfo p) => p.Local).ToList();
+            var locals = snap.Players.Where(p => p.Local).ToList();
             foreach (PlayerInfo p in locals)
                 p.Tag = locals.Count == 1 ? "YOU" : "P" + (p.Id + 1);
-            snap.Players.Sort((PlayerInfo a, PlayerInfo b) => youFirst && a.Local != b.Local ? (a.Local ? -1 : 1) :
-                                                              a.Team == b.Team ? a.Id.CompareTo(b.Id) : a.Team.CompareTo(b.Team));
+            snap.Players.Sort((a, b) => youFirst && a.Local != b.Local ? (a.Local ? -1 : 1) :
+                                        a.Team == b.Team ? a.Id.CompareTo(b.Id) : a.Team.CompareTo(b.Team));
 
-            int localTeam = youFirst && locals.Count > 0 ? locals.Min((PlayerInfo p) => p.Team) : int.MinValue;
-            foreach (var g in snap.Players.GroupBy((PlayerInfo p) => p.Team)
-                                          .OrderBy((IGrouping<int, PlayerInfo> g) => g.Key == localTeam ? 0 : 1)
-                                          .ThenBy((IGrouping<int, PlayerInfo> g) => g.Key))
+            int localTeam = youFirst && locals.Count > 0 ? locals.Min(p => p.Team) : int.MinValue;
+            foreach (var g in snap.Players.GroupBy(p => p.Team)
+                                          .OrderBy(g => g.Key == localTeam ? 0 : 1)
+                                          .ThenBy(g => g.Key))
             {
                 PlayerInfo first = g.First();
                 var team = new TeamInfo { Team = g.Key, Name = first.TeamName, Color = first.TeamColor,
                                           Rounds = first.Rounds, Points = first.Points };
-                team.Players.AddRange(g.OrderBy((PlayerInfo p) => youFirst && p.Local ? 0 : 1).ThenBy((PlayerInfo p) => p.Id));
+                team.Players.AddRange(g.OrderBy(p => youFirst && p.Local ? 0 : 1).ThenBy(p => p.Id));
                 snap.Teams.Add(team);
             }
-            snap.Grouped = snap.Teams.Any((TeamInfo t) => t.Players.Count > 1);
+            snap.Grouped = snap.Teams.Any(t => t.Players.Count > 1);
             snap.StructureKey = BuildKey(snap);
             return snap;
         }

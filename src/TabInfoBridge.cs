@@ -62,11 +62,11 @@ namespace TabStyle
             {
                 // Fall back to invoking through reflection.
                 if (typeof(T) == typeof(Func<Stat, Player, bool>))
-                    return new Func<Stat, Player, bool>((Stat s, Player p) => (bool)m.Invoke(s, new object[] { p })) as T;
+                    return new Func<Stat, Player, bool>((s, p) => (bool)m.Invoke(s, new object[] { p })) as T;
                 if (typeof(T) == typeof(Func<Stat, Player, string>))
-                    return new Func<Stat, Player, string>((Stat s, Player p) => (string)m.Invoke(s, new object[] { p })) as T;
+                    return new Func<Stat, Player, string>((s, p) => (string)m.Invoke(s, new object[] { p })) as T;
                 if (typeof(T) == typeof(Func<StatCategory, Player, bool>))
-                    return new Func<StatCategory, Player, bool>((StatCategory c, Player p) => (bool)m.Invoke(c, new object[] { p })) as T;
+                    return new Func<StatCategory, Player, bool>((c, p) => (bool)m.Invoke(c, new object[] { p })) as T;
                 return null;
             }
         }
@@ -122,16 +122,16 @@ namespace TabStyle
         {
             try
             {
-                return TabInfoManager.Categories.Values.Where((StatCategory c) => c != null)
-                                     .OrderBy((StatCategory c) => c.priority)
-                                     .ThenBy((StatCategory c) => (c.name ?? "").ToLowerInvariant()).ToList();
+                return TabInfoManager.Categories.Values.Where(c => c != null)
+                                     .OrderBy(c => c.priority)
+                                     .ThenBy(c => (c.name ?? "").ToLowerInvariant()).ToList();
             }
             catch { return new List<StatCategory>(); }
         }
 
         internal static List<Stat> OrderedStats(StatCategory c)
         {
-            try { return c.Stats.Values.Where((Stat s) => s != null).OrderBy((Stat s) => s.name ?? "").ToList(); }
+            try { return c.Stats.Values.Where(s => s != null).OrderBy(s => s.name ?? "").ToList(); }
             catch { return new List<Stat>(); }
         }
     }
