@@ -188,6 +188,7 @@ namespace TabStyle
             content.anchorMin = new Vector2(0f, vertical ? 1f : 0f);
             content.anchorMax = new Vector2(horizontal ? 0f : 1f, 1f);
             content.pivot = new Vector2(0f, 1f);
+            content.sizeDelta = Vector2.zero;
             ContentSizeFitter fit = content.gameObject.AddComponent<ContentSizeFitter>();
             fit.horizontalFit = horizontal ? ContentSizeFitter.FitMode.PreferredSize : ContentSizeFitter.FitMode.Unconstrained;
             fit.verticalFit = vertical ? ContentSizeFitter.FitMode.PreferredSize : ContentSizeFitter.FitMode.Unconstrained;
